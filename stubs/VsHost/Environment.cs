@@ -35,6 +35,18 @@ namespace VsHost
         public ItemOperationsObject ItemOperations { get; } = new ItemOperationsObject();
     }
 
+    /// <summary>Lookup by name, as the environment's collections do it: an unknown name throws ArgumentException.</summary>
+    static class Find
+    {
+        public static T First<T>(IEnumerable<T> items, Func<T, bool> match, string missing) where T : class
+        {
+            T found = items.FirstOrDefault(match);
+            if (found == null)
+                throw new ArgumentException(missing);
+            return found;
+        }
+    }
+
     public class AddInObject
     {
         public string ProgID { get; set; }
@@ -59,10 +71,7 @@ namespace VsHost
 
         public CommandObject Item(object index, int id)
         {
-            CommandObject command = Items.FirstOrDefault(c => c.Name == (string)index);
-            if (command == null)
-                throw new ArgumentException("No command named " + index);
-            return command;
+            return Find.First(Items, c => c.Name == (string)index, "No command named " + index);
         }
 
         public IEnumerator GetEnumerator() { return Items.Select(c => StandIn.Of<Command>(c)).GetEnumerator(); }
@@ -100,10 +109,7 @@ namespace VsHost
 
         public Bar get_Item(object index)
         {
-            Bar bar = Items.FirstOrDefault(b => b.Name == (string)index);
-            if (bar == null)
-                throw new ArgumentException("No command bar named " + index);
-            return bar;
+            return Find.First(Items, b => b.Name == (string)index, "No command bar named " + index);
         }
 
         public IEnumerator GetEnumerator() { return Items.Select(b => StandIn.Of<CommandBar>(b)).GetEnumerator(); }
@@ -126,10 +132,7 @@ namespace VsHost
 
         public Control get_Item(object index)
         {
-            Control control = Items.FirstOrDefault(c => c.Caption == (string)index);
-            if (control == null)
-                throw new ArgumentException("No control captioned " + index + " on " + Name);
-            return control;
+            return Find.First(Items, c => c.Caption == (string)index, "No control captioned " + index + " on " + Name);
         }
 
         public IEnumerator GetEnumerator() { return Items.Select(c => StandIn.Of<CommandBarControl>(c)).GetEnumerator(); }
