@@ -1,5 +1,5 @@
 /*
- * Registers four named commands with the development environment at startup and places each one on
+ * Registers four named commands with the development environment on loading and places each one on
  * the Tools submenu, the ASPX Context bar, a Context bar and, when found, the Context bar that
  * holds Merge Cells. The host then calls QueryStatus to decide whether each command is offered and
  * Exec when one is chosen. Both lazily create one shared FoxProInterop and send the source-code
@@ -64,7 +64,7 @@ namespace WebConnectionAddin
 
 
           // ADDIN Connection ***
-          if (connectMode == Extensibility.ext_ConnectMode.ext_cm_Startup)
+          if (connectMode == Extensibility.ext_ConnectMode.ext_cm_Startup || connectMode == Extensibility.ext_ConnectMode.ext_cm_AfterStartup)
           {
               EnvDTE80.Commands2 commands = (EnvDTE80.Commands2)_applicationObject.Commands;
 
@@ -84,7 +84,7 @@ namespace WebConnectionAddin
                   // LocaleID of 1033 (en-US) gives "en" and looks up enTools in the CommandBar
                   // resources.
                   string resourceName = cultureInfo.TwoLetterISOLanguageName + "Tools";
-                  toolsMenuName = resourceManager.GetString(resourceName);
+                  toolsMenuName = resourceManager.GetString(resourceName) ?? "Tools";
               }
               catch
               {
@@ -191,7 +191,7 @@ namespace WebConnectionAddin
                   // Alternate Web Browser
                   ret = AddinHelper.AddCommand("BrowsePageAlternate", "View in Alternate Web Browser",
                                                "Shows page in secondary Web browser", 
-                                               104, oCommandBarToolsPopup.CommandBar, 3);
+                                               104, oCommandBarToolsPopup.CommandBar, 4);
                   ctlAddedControl = ret.Command.AddControl(oContextCommandBar, oContextCommandBar.Controls.Count) as CommandBarControl; 
                   ctlAddedControl = ret.Command.AddControl(oHtmlEditorCommandBar, oHtmlEditorCommandBar.Controls.Count) as CommandBarControl; 
                   if (mergeCells != null)

@@ -3,7 +3,7 @@
  * late-bound COM calls, exposing its window position, size, bars and visibility as properties.
  * Most members read through Application, which recreates the instance whenever IsAlive finds it
  * missing or unresponsive, so a closed browser is replaced on next use. Navigate loads, shows and
- * raises a new window when needed before navigating, and Dispose hides and releases the COM
+ * raises a new window when needed before navigating, and Dispose hides, quits and releases the COM
  * object. The static NavigateShellBrowser instead starts a given browser executable directly, with
  * the URL as its argument.
  */
@@ -56,7 +56,7 @@ namespace WebConnectionAddin
         {
             get
             {
-                return (int)Westwind.Tools.wwUtils.GetPropertyCom(this.IE, "Top");
+                return (int)Westwind.Tools.wwUtils.GetPropertyCom(this.Application, "Top");
             }
             set
             {
@@ -182,6 +182,8 @@ namespace WebConnectionAddin
         {
             // Resolves the COM class by ProgID and creates a new instance of it.
             Type typIE = Type.GetTypeFromProgID("InternetExplorer.Application");
+            if (IE != null)
+                Marshal.ReleaseComObject(IE);
             IE = Activator.CreateInstance(typIE);
 
             try
@@ -289,6 +291,7 @@ namespace WebConnectionAddin
 
                 // Start the Process
                 ExeProcess.Start();
+                ExeProcess.Dispose();
             }
             catch (Exception e)
             {
@@ -308,20 +311,21 @@ namespace WebConnectionAddin
         /// </summary>
         public void Dispose()
         {
-            // The window is hidden before release, and an error from a browser that has already
+            // The browser is hidden and quit before release, and an error from a browser that has already
             // gone away is ignored.
             if (IE != null)
             {
                 try
                 {
-                    this.Visible = false;
+                    Westwind.Tools.wwUtils.SetPropertyCom(this.IE, "Visible", false);
+                    Westwind.Tools.wwUtils.CallMethodCom(this.IE, "Quit");
                 }
                 catch {}
 
                 // ReleaseComObject drops the runtime callable wrapper's reference, and nulling IE
                 // afterwards makes IsAlive false, so later use of Application creates a new
                 // browser.
-                Marshal.ReleaseComObject(this.Application);                
+                Marshal.ReleaseComObject(this.IE);                
                 this.IE = null;
                 
             }

@@ -84,6 +84,7 @@ namespace WebConnectionAddin.Tests
         [Theory]
         [InlineData(1033, "Tools")]
         [InlineData(1031, "Extras")]
+        [InlineData(1043, "Tools")]
         public void OnConnectionPlacesTheFourCommandsOnEachBar(int locale, string toolsCaption)
         {
             Dte dte = new Dte(Site(""), locale);
