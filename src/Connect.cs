@@ -66,8 +66,6 @@ namespace WebConnectionAddin
           // ADDIN Connection ***
           if (connectMode == Extensibility.ext_ConnectMode.ext_cm_Startup || connectMode == Extensibility.ext_ConnectMode.ext_cm_AfterStartup)
           {
-              EnvDTE80.Commands2 commands = (EnvDTE80.Commands2)_applicationObject.Commands;
-
               string toolsMenuName = "Tools";
               // Name of the editor context bar that receives the commands; the plain Context bar
               // is looked up separately below.
@@ -170,11 +168,11 @@ namespace WebConnectionAddin
                   ret = AddinHelper.AddCommand("ShowSourceCodeExternal", "Show Web Connection Code in external Editor",
                                                "Brings up Web Connection Code for this document in an external editor", 
                                                102, oCommandBarToolsPopup.CommandBar, 2);
-                  ctlAddedControl = ret.Command.AddControl(oContextCommandBar, oContextCommandBar.Controls.Count) as CommandBarControl; 
-                  ctlAddedControl = ret.Command.AddControl(oHtmlEditorCommandBar, oHtmlEditorCommandBar.Controls.Count) as CommandBarControl; 
+                  ret.Command.AddControl(oContextCommandBar, oContextCommandBar.Controls.Count); 
+                  ret.Command.AddControl(oHtmlEditorCommandBar, oHtmlEditorCommandBar.Controls.Count); 
 
                   if (mergeCells != null)
-                      ctlAddedControl = ret.Command.AddControl(mergeCells, mergeCells.Controls.Count) as CommandBarControl;
+                      ret.Command.AddControl(mergeCells, mergeCells.Controls.Count);
 
 
 
@@ -182,20 +180,20 @@ namespace WebConnectionAddin
                   ret = AddinHelper.AddCommand("BrowsePage", "View in Primary Web Browser",
                                                 "Brings up Web Connection Code for this document", 
                                                 103, oCommandBarToolsPopup.CommandBar, 3);
-                  ctlAddedControl = ret.Command.AddControl(oContextCommandBar, oContextCommandBar.Controls.Count) as CommandBarControl; 
-                  ctlAddedControl = ret.Command.AddControl(oHtmlEditorCommandBar, oHtmlEditorCommandBar.Controls.Count) as CommandBarControl; 
+                  ret.Command.AddControl(oContextCommandBar, oContextCommandBar.Controls.Count); 
+                  ret.Command.AddControl(oHtmlEditorCommandBar, oHtmlEditorCommandBar.Controls.Count); 
                   if (mergeCells != null)
-                      ctlAddedControl = ret.Command.AddControl(mergeCells, mergeCells.Controls.Count) as CommandBarControl;
+                      ret.Command.AddControl(mergeCells, mergeCells.Controls.Count);
 
 
                   // Alternate Web Browser
                   ret = AddinHelper.AddCommand("BrowsePageAlternate", "View in Alternate Web Browser",
                                                "Shows page in secondary Web browser", 
                                                104, oCommandBarToolsPopup.CommandBar, 4);
-                  ctlAddedControl = ret.Command.AddControl(oContextCommandBar, oContextCommandBar.Controls.Count) as CommandBarControl; 
-                  ctlAddedControl = ret.Command.AddControl(oHtmlEditorCommandBar, oHtmlEditorCommandBar.Controls.Count) as CommandBarControl; 
+                  ret.Command.AddControl(oContextCommandBar, oContextCommandBar.Controls.Count); 
+                  ret.Command.AddControl(oHtmlEditorCommandBar, oHtmlEditorCommandBar.Controls.Count); 
                   if (mergeCells != null)
-                      ctlAddedControl = ret.Command.AddControl(mergeCells, mergeCells.Controls.Count) as CommandBarControl; 
+                      ret.Command.AddControl(mergeCells, mergeCells.Controls.Count); 
               }
               catch (System.ArgumentException )
               {
@@ -219,13 +217,10 @@ namespace WebConnectionAddin
         if (disconnectMode == Extensibility.ext_DisconnectMode.ext_dm_HostShutdown ||
             disconnectMode == Extensibility.ext_DisconnectMode.ext_dm_UserClosed)
         {
-            {
-                string name = _addInInstance.ProgID;
-                AddinHelper.RemoveCommand("ShowSourceCode");
-                AddinHelper.RemoveCommand("ShowSourceCodeExternal");
-                AddinHelper.RemoveCommand("BrowsePage");
-                AddinHelper.RemoveCommand("BrowsePageAlternate");
-            }
+            AddinHelper.RemoveCommand("ShowSourceCode");
+            AddinHelper.RemoveCommand("ShowSourceCodeExternal");
+            AddinHelper.RemoveCommand("BrowsePage");
+            AddinHelper.RemoveCommand("BrowsePageAlternate");
         }
     }
 
@@ -281,7 +276,7 @@ namespace WebConnectionAddin
                 // compared without regard to case, are enabled; for any other document the method
                 // returns and leaves status as the host supplied it.
                 if (text.IndexOf("Westwind.WebConnection.WebControls", StringComparison.InvariantCultureIgnoreCase) > -1 )
-                    status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled + (int)vsCommandStatus.vsCommandStatusSupported;
+                    status = vsCommandStatus.vsCommandStatusEnabled + (int)vsCommandStatus.vsCommandStatusSupported;
                 else 
                     return;
                 
