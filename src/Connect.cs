@@ -248,7 +248,7 @@ namespace WebConnectionAddin
 	{
 	}
 
-    #region IDtCommmandTarget implementation
+    #region IDTCommandTarget implementation
 
     /// <summary>Implements the QueryStatus method of the IDTCommandTarget interface. This is called when the command's availability is updated</summary>
     /// <param term='commandName'>The name of the command to determine state for.</param>
